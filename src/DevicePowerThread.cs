@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Sony.Utilities.VPM.SPMCommon;
+
+namespace Sony.Utilities.VPM.SPMDrv
+{
+    /// <summary>
+    /// Thread Class to manage Device Power change
+    /// </summary>
+    internal class DevicePowerThread
+    {
+        #region Member Variables
+        //  While Work
+        private static bool m_IsProcessing = false;
+
+        /// <summary>
+        /// The queue and worker are separate from DeviceStateThread's, so power changes and state
+        /// changes run independently and in no fixed order relative to each other.
+        /// </summary>
+        private static Queue<DeviceChangeWorkItem> m_WorkItemQueue = new Queue<DeviceChangeWorkItem>();
+
+        private static object m_LockObj = new object();
+
+        private static Thread m_Thread = null;
+        #endregion
+
+        #region Constructor
+
+        private DevicePowerThread()
+        {
+        }
+
+        /// <summary>
+        /// Devices the power change.
+        /// </summary>
+        /// <param name="device">The device.</param>
+        /// <param name="nextStatus">The next status.</param>
+        /// <param name="removePrevious">if set to <c>true</c> [remove previous].</param>
+        public static void DevicePowerChange(IDevicePowerChangeable device, int nextStatus, bool removePrevious)
+        {
+            if (device != null)
+            {
+                try
+                {
+                    DeviceChangeWorkItem workItem = new DeviceChangeWorkItem(device.DeviceType,
+                                                                              device.SetDevicePower,
+                                                                              nextStatus);
+                    if (workItem != null)
+                    {
+                        // As in DeviceStateThread, a new item cancels pending items of the same
+                        // device type, so only the latest requested power state is applied.
+                        lock (m_LockObj)
+                        {
+                            //  Remove previous;
+                            Queue<DeviceChangeWorkItem>.Enumerator lstEnum = m_WorkItemQueue.GetEnumerator();
+                            if (removePrevious)
+                            {
+                                bool hasNext = false;
+                                try
+                                {
+                                    hasNext = lstEnum.MoveNext();
+                                }
+                                catch
+                                {
+                                    hasNext = false;
+                                }
+
+                                while (hasNext && lstEnum.Current != null)
+                                {
+                                    if (lstEnum.Current.DeviceType == workItem.DeviceType)
+                                    {
+                                        lstEnum.Current.CancelWorkItem();
+                                    }
+
+                                    try
+                                    {
+                                        hasNext = lstEnum.MoveNext();
+                                    }
+                                    catch
+                                    {
+                                        break;
+                                    }
+                                }
+                            }
+                            m_WorkItemQueue.Enqueue(workItem);
+                        }
+                    }
+                }
+                catch
+                {
+                    
+                }
+
+
+                // This check is not made under the lock and the flag is set late, so a second
+                // worker can start. The lock on Dequeue keeps each item from running twice.
+                if (!m_IsProcessing && m_WorkItemQueue.Count > 0)
+                {
+                    m_Thread = new Thread(new ThreadStart(ProcessDevice));
+                    m_Thread.IsBackground = true;
+                    m_Thread.Start();
+                }
+            }
+        }
+        /// <summary>
+        /// Devices the power change.
+        /// </summary>
+        /// <param name="device">The device.</param>
+        /// <param name="nextStatus">The next status.</param>
+        public static void DevicePowerChange(IDevicePowerChangeable device, int nextStatus)
+        {
+            DevicePowerChange(device, nextStatus, true);
+        }
+        #endregion
+
+        #region Private methods
+
+        /// <summary>
+        /// Exits once the queue is empty; the next DevicePowerChange starts a fresh thread.
+        /// </summary>
+        private static void ProcessDevice()
+        {
+            try
+            {
+                m_IsProcessing = true;
+                
+                while (true)
+                {
+                    //  Get Item;
+                    DeviceChangeWorkItem workItem = null;
+                    lock (m_LockObj)
+                    {
+                        try
+                        {
+                            if (m_WorkItemQueue.Count<=0)
+                            {
+                                break;
+                            }
+
+                            workItem = m_WorkItemQueue.Dequeue();
+                        }
+                        catch
+                        {
+                            workItem = null;
+                            break;
+                        }
+                    }
+
+                    //  Process Item;
+                    if (workItem != null)
+                    {
+                        if (!workItem.Canceled)
+                        {
+                            CommandResult cmdResult = workItem.ExecWorkItem();
+                            if (cmdResult != CommandResult.Normal)
+                            {
+                                //  触发消息
+                                if (DeviceCommander.Instance != null)
+                                    DeviceCommander.Instance.LastCommandResult = cmdResult;
+                            }
+                        }
+                    }
+                }
+            }
+            catch
+            {
+                
+            }
+
+            m_IsProcessing = false;
+        }
+
+        /// <summary>
+        /// Finals this instance. Clean all cache.
+        /// </summary>
+        public static void Final()
+        {
+            lock (m_LockObj)
+            {
+                m_WorkItemQueue.Clear();
+            }
+            // Aborting may interrupt a power call while it is running.
+            if (m_IsProcessing)
+            {
+                if (m_Thread != null && m_Thread.IsAlive)
+                {
+                    m_Thread.Abort();
+                    m_Thread = null;
+                }
+                m_IsProcessing = false;
+            }
+        }
+        #endregion
+    }
+
+    
+}

@@ -1,0 +1,90 @@
+using System;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using Sony.Utilities.SSL;
+using Sony.Utilities.VPM.SPMCommon;
+
+namespace Sony.Utilities.VPM.SPMDrv
+{
+    /// <summary>
+    /// MSCardDevice Class
+    /// </summary>
+    class MSCardDevice : IDeviceStateChangeable
+    {
+        /// <summary>
+        /// MemoryStickPro デバイスID
+        /// </summary>
+        private string m_DeviceId = String.Empty;
+
+        public MSCardDevice()
+        {
+        }
+
+
+        #region IDevice メンバ
+
+        public CommandId DeviceType
+        {
+            get
+            {
+                return CommandId.MSCard;
+            }
+        }
+
+        #endregion
+
+        #region IDeviceStateChangeable メンバ
+
+        /// <summary>
+        /// Always returns FAIL, even when the enable or disable was sent; with no cached device ID
+        /// nothing is sent.
+        /// </summary>
+        public CommandResult SetDeviceState(int devState)
+        {
+            if (!string.IsNullOrEmpty(m_DeviceId))
+            {
+                bool enable = (0 == devState) ? false : true;
+
+                WCFClientWrapper.EnableDevice(m_DeviceId,enable);
+            }
+            return CommandResult.FAIL;
+        }
+
+        #endregion
+
+        #region IDevice メンバ
+
+        public void ExecDeviceCmd(CommandInfo devCmd)
+        {
+            // The ID from the first command's SpecInfo is kept; later SpecInfo values are ignored.
+            if (string.IsNullOrEmpty(m_DeviceId))
+            {
+                m_DeviceId = devCmd.SpecInfo;
+            }
+            
+            int param1 = devCmd.Param1;
+            
+            // Only Disable and Enable are queued; other values are dropped without reply.
+            switch (param1)
+            {
+                case (int)DeviceStateOptions.Disable:
+                case (int)DeviceStateOptions.Enable:
+                    DeviceStateThread.DeviceStateChange(this, param1);
+                    break;
+            }
+        }
+
+        #endregion
+
+        #region IDeviceTerminater メンバ
+
+        
+        public void Terminate(bool bEnd)
+        {
+           // 特に処理は必要無し
+            return;
+        }
+
+        #endregion
+    }
+}
