@@ -44,7 +44,7 @@ namespace Sony.Utilities.VPM.SPMDrv
         {
             get
             {
-                return CommandId.LAN;
+                return CommandId.idEthernetControler;
             }
         }
 

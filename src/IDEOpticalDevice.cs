@@ -110,7 +110,7 @@ namespace Sony.Utilities.VPM.SPMDrv
         {
             get
             {
-                return CommandId.IDEOptical;
+                return CommandId.idIDEOpticalDevice;
             }
         }
 

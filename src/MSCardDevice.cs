@@ -27,7 +27,7 @@ namespace Sony.Utilities.VPM.SPMDrv
         {
             get
             {
-                return CommandId.MSCard;
+                return CommandId.idMSCardDevice;
             }
         }
 

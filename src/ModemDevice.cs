@@ -13,7 +13,7 @@ namespace Sony.Utilities.VPM.SPMDrv
 
         public CommandId DeviceType
         {
-            get { return CommandId.Modem; }    // 7
+            get { return CommandId.idModemDevice; }    // 7
         }
 
         // Set device state(enabled or disabled)

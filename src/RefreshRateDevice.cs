@@ -26,7 +26,7 @@ namespace Sony.Utilities.VPM.SPMDrv
         {
             get
             {
-                return CommandId.RefreshRate;
+                return CommandId.idRefreshRate;
             }
         }
 

@@ -13,7 +13,7 @@ namespace Sony.Utilities.VPM.SPMDrv
 
         public CommandId DeviceType
         {
-            get { return CommandId.SDCard; }    // 5
+            get { return CommandId.idSDCardDevice; }    // 5
         }
 
         // Set device state(enabled or disabled)

@@ -73,7 +73,7 @@ namespace Sony.Utilities.VPM.SPMDrv
         {
             get
             {
-                return CommandId.USBOptical;
+                return CommandId.idUSBOpticalDevice;
             }
         }
 
