@@ -17,6 +17,8 @@ namespace Sony.Utilities.VPM.SPMDrv
         /// </summary>
         Dictionary<int, IDevice> m_dicDevices = new Dictionary<int, IDevice>();
 
+        private CommandResult m_LastCommandResult = CommandResult.Normal;
+
         private static DeviceCommander m_Commander = null;
         private static object m_SingleObj = new Object();
 
@@ -265,14 +267,13 @@ namespace Sony.Utilities.VPM.SPMDrv
         {
             get
             {
-                // The getter always returns Normal. Only the setter has an effect: it raises
-                // CommandEnd.
-                return CommandResult.Normal;
+                return m_LastCommandResult;
             }
 
             set
             {
                 CommandResult lastResult = value;
+                m_LastCommandResult = lastResult;
 
                 // Normal results are never reported. Listeners only hear about non-Normal results,
                 // and the event sender is always null.
@@ -306,7 +307,10 @@ namespace Sony.Utilities.VPM.SPMDrv
 
         private void Final()
         {
-            // Releasing the commander also releases the shared BravafenUtils wrapper.
+            // Releasing the commander stops the device threads, dropping queued changes, and
+            // then releases the shared BravafenUtils wrapper.
+            DeviceStateThread.Final();
+            DevicePowerThread.Final();
             BravafenUtilsSingleton.ReleaseInstance();
         }
 

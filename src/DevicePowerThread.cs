@@ -93,10 +93,11 @@ namespace Sony.Utilities.VPM.SPMDrv
                 }
 
 
-                // This check is not made under the lock and the flag is set late, so a second
-                // worker can start. The lock on Dequeue keeps each item from running twice.
+                // The flag is set as the worker is started, so the next call queues behind it
+                // instead of starting a second worker.
                 if (!m_IsProcessing && m_WorkItemQueue.Count > 0)
                 {
+                    m_IsProcessing = true;
                     m_Thread = new Thread(new ThreadStart(ProcessDevice));
                     m_Thread.IsBackground = true;
                     m_Thread.Start();

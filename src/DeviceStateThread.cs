@@ -94,11 +94,11 @@ namespace Sony.Utilities.VPM.SPMDrv
                 }
 
 
-                // This check runs outside the lock and m_IsProcessing is set by the new thread
-                // only after it starts, so two quick calls can each start a worker. The items are
-                // still dequeued only once, under the lock.
+                // The flag is set as the worker is started, so the next call queues behind it
+                // instead of starting a second worker.
                 if (!m_IsProcessing && m_WorkItemQueue.Count > 0)
                 {
+                    m_IsProcessing = true;
                     m_Thread = new Thread(new ThreadStart(ProcessDevice));
                     m_Thread.IsBackground = true;
                     m_Thread.Start();
