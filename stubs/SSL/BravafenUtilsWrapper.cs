@@ -22,7 +22,6 @@ namespace Sony.Utilities.SSL
         public bool Initialize()
         {
             m_bInitialized = true;
-            StandInMachine.CountInitialize();
             return true;
         }
 

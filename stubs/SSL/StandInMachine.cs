@@ -192,7 +192,7 @@ namespace Sony.Utilities.SSL
         /// Writes what Windows writes when a USB drive arrives: its instance under Enum\USB and its
         /// drive letter under MountedDevices, whose value holds the instance name.
         /// </summary>
-        public void RegisterMount()
+        internal void RegisterMount()
         {
             if (!m_DeviceId.StartsWith(@"USB\", StringComparison.OrdinalIgnoreCase) || m_DriveLetter == null)
             {
@@ -233,7 +233,6 @@ namespace Sony.Utilities.SSL
         private static StandInDevice m_IdeOptical;
         private static StandInDevice m_UsbOptical;
         private static volatile bool m_LanSwitchOn = true;
-        private static int m_InitializeCount = 0;
         private static int m_UninitializeCount = 0;
         #endregion
 
@@ -277,11 +276,6 @@ namespace Sony.Utilities.SSL
         }
 
         /// <summary>
-        /// How often the firmware library was initialized.
-        /// </summary>
-        public static int InitializeCount { get { return m_InitializeCount; } }
-
-        /// <summary>
         /// How often the firmware library was uninitialized.
         /// </summary>
         public static int UninitializeCount { get { return m_UninitializeCount; } }
@@ -311,14 +305,9 @@ namespace Sony.Utilities.SSL
         /// <summary>
         /// Prints one line for a change that the machine made.
         /// </summary>
-        public static void Report(StandInDevice device, string change)
+        internal static void Report(StandInDevice device, string change)
         {
             Console.WriteLine("stand-in: {0}: {1}", device.Description, change);
-        }
-
-        internal static void CountInitialize()
-        {
-            Interlocked.Increment(ref m_InitializeCount);
         }
 
         internal static void CountUninitialize()
