@@ -97,13 +97,12 @@ namespace Sony.Utilities.VPM.SPMDrv
             {
                 try
                 {
-                    // Any exception from the handler is swallowed and reported as Normal, so a
-                    // failed device change raises no CommandEnd event.
+                    // An exception from the handler is a failed device change, reported as FAIL.
                     cmdResult = m_DevHandler(m_NextStatus);
                 }
                 catch
                 {
-                    cmdResult = CommandResult.Normal;
+                    cmdResult = CommandResult.FAIL;
                 }
             }
 

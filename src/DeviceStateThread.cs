@@ -94,14 +94,18 @@ namespace Sony.Utilities.VPM.SPMDrv
                 }
 
 
-                // The flag is set as the worker is started, so the next call queues behind it
-                // instead of starting a second worker.
-                if (!m_IsProcessing && m_WorkItemQueue.Count > 0)
+                // The flag is tested and set under the lock that the worker clears it under, so
+                // the next call queues behind a running worker instead of starting a second one,
+                // and an item queued as the worker finishes starts a new one.
+                lock (m_LockObj)
                 {
-                    m_IsProcessing = true;
-                    m_Thread = new Thread(new ThreadStart(ProcessDevice));
-                    m_Thread.IsBackground = true;
-                    m_Thread.Start();
+                    if (!m_IsProcessing && m_WorkItemQueue.Count > 0)
+                    {
+                        m_IsProcessing = true;
+                        m_Thread = new Thread(new ThreadStart(ProcessDevice));
+                        m_Thread.IsBackground = true;
+                        m_Thread.Start();
+                    }
                 }
             }
         }
@@ -139,7 +143,8 @@ namespace Sony.Utilities.VPM.SPMDrv
                         {
                             if (m_WorkItemQueue.Count<=0)
                             {
-                                break;
+                                m_IsProcessing = false;
+                                return;
                             }
 
                             workItem = m_WorkItemQueue.Dequeue();

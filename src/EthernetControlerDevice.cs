@@ -284,6 +284,9 @@ namespace Sony.Utilities.VPM.SPMDrv
                                 {
                                     break;
                                 }
+                                // Not listed yet: wait 2 s and rescan before the next try.
+                                System.Threading.Thread.Sleep(2000);
+                                DeviceManager.ScanDevList();
                             }
 
                             GetLANDeviceID();

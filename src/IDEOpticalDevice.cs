@@ -95,11 +95,11 @@ namespace Sony.Utilities.VPM.SPMDrv
                 m_IsMediaLoaded = false;
                 return;
             }
+            // The timer is disarmed before the ManualOff is queued, so a refused power-off can
+            // re-arm it for the retry.
+            m_AutoTimer.Enabled = false;                       // 自動電源ＯＦＦ検知停止
             // メディア装着がなかった時、インベントハンドラを呼び出す。
             DevicePowerThread.DevicePowerChange(this, (int)DevicePowerOptions.ManualOff);
-            // The timer is disarmed only after the ManualOff request is queued; until then it can
-            // fire again.
-            m_AutoTimer.Enabled = false;                       // 自動電源ＯＦＦ検知停止
         }
 
 
@@ -626,10 +626,10 @@ namespace Sony.Utilities.VPM.SPMDrv
                     uint TmpMask = 0x0000FFFF;
                     venId = param & TmpMask;
                     devId = param >> 16 & TmpMask;
-                }
 
-                // HCID作成
-                m_HCID = String.Format("VEN_{0:X4}&DEV_{1:X4}", venId, devId);
+                    // HCID作成; left empty when the query fails, so the next call asks again.
+                    m_HCID = String.Format("VEN_{0:X4}&DEV_{1:X4}", venId, devId);
+                }
             }
         }
         #endregion

@@ -42,8 +42,11 @@ namespace Sony.Utilities.VPM.SPMDrv
         {
             bool isEnableDevice = devState == 0 ? false : true;
 
-            // The bool returned by the service is ignored, so this always reports Normal.
-            WCFClientWrapper.EnableDeviceClass(ref m_ClassGuid, isEnableDevice);
+            // A class the service could not switch is reported as FAIL.
+            if (!WCFClientWrapper.EnableDeviceClass(ref m_ClassGuid, isEnableDevice))
+            {
+                return CommandResult.FAIL;
+            }
                             
             return CommandResult.Normal;
         }

@@ -36,8 +36,8 @@ namespace Sony.Utilities.VPM.SPMDrv
         #region IDeviceStateChangeable メンバ
 
         /// <summary>
-        /// Always returns FAIL, even when the enable or disable was sent; with no cached device ID
-        /// nothing is sent.
+        /// Returns Succeeded when the service did the enable or disable, else FAIL; with no cached
+        /// device ID nothing is sent.
         /// </summary>
         public CommandResult SetDeviceState(int devState)
         {
@@ -45,7 +45,10 @@ namespace Sony.Utilities.VPM.SPMDrv
             {
                 bool enable = (0 == devState) ? false : true;
 
-                WCFClientWrapper.EnableDevice(m_DeviceId,enable);
+                if (WCFClientWrapper.EnableDevice(m_DeviceId,enable))
+                {
+                    return CommandResult.Succeeded;
+                }
             }
             return CommandResult.FAIL;
         }

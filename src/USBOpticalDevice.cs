@@ -61,9 +61,10 @@ namespace Sony.Utilities.VPM.SPMDrv
         /// </summary>
         private void AutoTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
+            // Disarmed before the ManualOff is queued, so a refused power-off can re-arm it.
+            m_AutoTimer.Enabled = false;                       // 自動電源ＯＦＦ検知停止
             // メディア装着がなかった時、インベントハンドラを呼び出す。
             DevicePowerThread.DevicePowerChange(this, (int)DevicePowerOptions.ManualOff);
-            m_AutoTimer.Enabled = false;                       // 自動電源ＯＦＦ検知停止
         }
 
         /// <summary>
@@ -280,10 +281,13 @@ namespace Sony.Utilities.VPM.SPMDrv
             List<string> optDriveStrList = new List<string>();
             DeviceManager.GetOptDriveStrings(optDriveStrList);
 
-            // OpenSubKey returns null when the Enum\USB key is absent; regKeyDevice is used
-            // without a check, unlike regKeyMount.
+            // OpenSubKey returns null when the Enum\USB key is absent: then no name is found.
             using (RegistryKey regKeyDevice = Registry.LocalMachine.OpenSubKey(REG_PATH_ENUMUSB + m_OptDeviceID))
             {
+                if (null == regKeyDevice)
+                {
+                    return;
+                }
                 string[] sIDNameList = regKeyDevice.GetSubKeyNames();
                 using (RegistryKey regKeyMount = Registry.LocalMachine.OpenSubKey(REG_PATH_MOUNTEDDEVICES))
                 {

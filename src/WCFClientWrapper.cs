@@ -53,7 +53,7 @@ namespace Sony.Utilities.VPM.SPMDrv
                 using (wcfClient as IDisposable)
                 {
                     // Exceptions are not caught here. For the device classes, DeviceChangeWorkItem
-                    // turns them into a Normal result.
+                    // turns them into a FAIL result.
                     bResult = wcfClient.EnableDeviceClass(guidClass, devEnable);
                 }
                 #endregion

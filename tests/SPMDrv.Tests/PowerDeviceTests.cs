@@ -1,3 +1,4 @@
+using Microsoft.Win32;
 using Sony.Utilities.SSL;
 using Sony.Utilities.VPM.SPMCommon;
 using Sony.Utilities.VPM.SPMDrv;
@@ -29,6 +30,21 @@ namespace SPMDrv.Tests
                 session.Exec(CommandId.idUSBOpticalDevice, (int)CommandFlag.DC, 0);
                 Assert.True(session.WaitFor(CommandResult.OPERATION_NOT_SUPPORTED));
                 Assert.True(usb.Powered);
+            }
+        }
+
+        [Fact]
+        public void UsbDrive_DcWithItsEnumKeyGone_StillPowersOff()
+        {
+            using (CommanderSession session = new CommanderSession())
+            {
+                StandInDevice usb = StandInMachine.UsbOptical;
+                string usbId = usb.DeviceId.Substring(0, usb.DeviceId.LastIndexOf('\\'));
+                Registry.LocalMachine.DeleteSubKeyTree(@"SYSTEM\CurrentControlSet\Enum\" + usbId);
+
+                session.Exec(CommandId.idUSBOpticalDevice, (int)CommandFlag.DC, 0);
+                Assert.True(session.WaitFor(CommandResult.NOCHANGE));
+                Assert.False(usb.Powered);
             }
         }
 
