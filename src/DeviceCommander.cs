@@ -130,7 +130,6 @@ namespace Sony.Utilities.VPM.SPMDrv
                             else
                             {
                                 tmpInstance.Final();
-                                tmpInstance = null;
                             }
                         }
                     }
@@ -157,7 +156,6 @@ namespace Sony.Utilities.VPM.SPMDrv
                         // instance instead of using one that is being finalized.
                         m_Commander = null;
                         tmpInstance.Final();
-                        tmpInstance = null;
                     }
                 }
             }
@@ -272,18 +270,17 @@ namespace Sony.Utilities.VPM.SPMDrv
 
             set
             {
-                CommandResult lastResult = value;
-                m_LastCommandResult = lastResult;
+                m_LastCommandResult = value;
 
                 // Normal results are never reported. Listeners only hear about non-Normal results,
                 // and the event sender is always null.
-                if (lastResult != CommandResult.Normal)
+                if (value != CommandResult.Normal)
                 {
                     //  Event process; To callback to outside;
                     EventHandler commandEnd = m_CommandEnd;
                     if (commandEnd != null)
                     {
-                        CommandEndArgs args = new CommandEndArgs(lastResult);
+                        CommandEndArgs args = new CommandEndArgs(value);
                         //Trigger event;
                         commandEnd(null, args);
                     }
@@ -299,10 +296,8 @@ namespace Sony.Utilities.VPM.SPMDrv
 
         private bool Initial()
         {
-            bool iResult = true;
-
             // Do nothing here;
-            return iResult;
+            return true;
         }
 
         private void Final()
