@@ -42,7 +42,7 @@ namespace Sony.Utilities.VPM.SPMDrv
 
             int nNextStatus = devCmd.Param1;
             // Values other than 0 or 1 are ignored and nothing is queued.
-            if( ( 1 == nNextStatus || 0 == nNextStatus ) )
+            if( ( (int)CommandParam.ParamValue.Enable == nNextStatus || (int)CommandParam.ParamValue.Disable == nNextStatus ) )
             {
                 DeviceStateThread.DeviceStateChange( this, nNextStatus );  //send request disbale/enable  device
             }
